@@ -1,0 +1,43 @@
+namespace GalbeFen.Common.MediaInfoLib
+{
+    public enum StreamKind
+    {
+        General,
+        Video,
+        Audio,
+        Text,
+        Chapters,
+        Image,
+    };
+
+    public enum InfoKind
+    {
+        Name,
+        Text,
+        Measure,
+        Options,
+        NameText,
+        MeasureText,
+        Info,
+        HowTo
+    };
+
+    public enum InfoOptions
+    {
+        ShowInInform,
+        Support,
+        ShowInSupported,
+        TypeOfValue
+    };
+
+    /// <summary>
+    /// Each value is a single bit so options can be OR-ed together. Nothing means no bits are set.
+    /// </summary>
+    public enum InfoFileOptions
+    {
+        FileOption_Nothing         = 0x00,
+        FileOption_NoRecursive     = 0x01,
+        FileOption_CloseAll        = 0x02,
+        FileOption_Max             = 0x04,
+    };
+}
