@@ -175,6 +175,8 @@ namespace SetupSecurity
                 if (createNew)
                     File.Delete(path);
 
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+
             StreamWriter streamWriter = File.AppendText(path);
             var log = string.Format("{0}: {1}", DateTime.Now.ToShortTimeString(), message);
             streamWriter.WriteLine(log);

@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GalbeFen.Common;
+using Xunit;
+
+namespace GalbeFen.Tests
+{
+    public class TimeUtilTests
+    {
+        [Fact]
+        public void ShowsEveryUnitBelowTheLargestEvenWhenZero()
+        {
+            TimeSpan span = new TimeSpan(1, 2, 0, 3);
+
+            Assert.Equal("1 day 2 hours 0 min 3 secs", TimeUtil.ToString(span, false));
+            Assert.Equal("1d 2h 0m 3s", TimeUtil.ToString(span, true));
+        }
+
+        [Theory]
+        [InlineData(2, 1, 2, 1, "2 days 1 hour 2 mins 1 sec")]
+        [InlineData(0, 0, 0, 0, "0s")]
+        public void PluralsAndZero(int days, int hours, int minutes, int seconds, string expected)
+        {
+            Assert.Equal(expected, TimeUtil.ToString(new TimeSpan(days, hours, minutes, seconds), false));
+        }
+    }
+
+    public class FileUtilTests
+    {
+        [Theory]
+        [InlineData(500, 0, "500 B")]
+        [InlineData(1536, 0, "2 Kb")]
+        [InlineData(1536, 2, "1.50 Kb")]
+        [InlineData(1048576, 3, "1.000 Mb")]
+        [InlineData(3377699720527872d, 1, "3072.0 Tb")]
+        public void FormattedFileSize(double bytes, int decimals, string expected)
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal(expected, FileUtil.GetFormattedFileSize(bytes, decimals));
+        }
+
+        [Fact]
+        public void BackupFileNameStampsTheNameAndKeepsFolderAndExtension()
+        {
+            string folder = Path.Combine("logs", "app");
+
+            Assert.Matches("^" + Regex.Escape(Path.Combine(folder, "app_")) + @"\d{8}_\d{6}\.log$",
+                FileUtil.GetBackupFileName(Path.Combine(folder, "app.log")));
+            Assert.Matches(@"^notes_\d{8}_\d{6}$", FileUtil.GetBackupFileName("notes"));
+        }
+
+        [Fact]
+        public void DeleteIfExistsDeletesAndIgnoresMissingFile()
+        {
+            string file = Path.GetTempFileName();
+
+            FileUtil.DeleteIfExists(file);
+            FileUtil.DeleteIfExists(file);
+
+            Assert.False(File.Exists(file));
+        }
+    }
+
+    public class AppConfigWriterTests
+    {
+        /// <summary>
+        /// Every value is set before the first read: under Mono, appSettings first read from a
+        /// config file that did not exist at start are not reloaded after later saves.
+        /// </summary>
+        [Fact]
+        public void SetValuesAreReadBackByType()
+        {
+            AppConfigWriter.SetValue("Answer", 41);
+            AppConfigWriter.SetValue("Answer", 42);
+            AppConfigWriter.SetValue("Text", "ten");
+            AppConfigWriter.SetValue("Flag", "TRUE");
+
+            Assert.Equal("42", AppConfigWriter.GetStringSetting("Answer"));
+            Assert.Equal(42, AppConfigWriter.GetIntSetting("Answer"));
+            Assert.Equal(-1, AppConfigWriter.GetIntSetting("NoSuchKey"));
+            Assert.Equal(0, AppConfigWriter.GetIntSetting("Text"));
+            Assert.True(AppConfigWriter.GetBoolSetting("Flag"));
+            Assert.False(AppConfigWriter.GetBoolSetting("Text"));
+        }
+    }
+
+    public class ErrorLoggerTests
+    {
+        [Fact]
+        public void WritesTheErrorToTheEventLog()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
+
+            ErrorLogger.LogError("GalbeFen.Tests", "Copy failed", new InvalidOperationException("disk full"), EventLogEntryType.Error);
+
+            EventLog log = new EventLog(EventLog.LogNameFromSourceName("GalbeFen.Tests", "."));
+            EventLogEntry entry = log.Entries.Cast<EventLogEntry>().Last();
+            Assert.Equal("GalbeFen.Tests", entry.Source);
+            Assert.Equal(EventLogEntryType.Error, entry.EntryType);
+            Assert.Contains("Copy failed", entry.Message);
+            Assert.Contains("Exception: disk full", entry.Message);
+        }
+    }
+
+    public class OSUtilTests
+    {
+        [Fact]
+        public void ProgramFilesFallsBackWhenTheLookupIsEmpty()
+        {
+            Assert.False(string.IsNullOrEmpty(OSUtil.GetProgramFilesFolder(true)));
+            Assert.False(string.IsNullOrEmpty(OSUtil.GetProgramFilesFolder(false)));
+        }
+
+        [Fact]
+        public void OperatingSystemOutsideWindowsIsUnknown()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Assert.Equal(OSUtil.OSVersion.Unknown, OSUtil.GetOperatingSystem());
+            }
+        }
+    }
+}
