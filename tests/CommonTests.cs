@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GalbeFen.Common;
+using Microsoft.Win32;
 using Xunit;
 
 namespace GalbeFen.Tests
@@ -125,6 +126,49 @@ namespace GalbeFen.Tests
             {
                 Assert.Equal(OSUtil.OSVersion.Unknown, OSUtil.GetOperatingSystem());
             }
+        }
+    }
+
+    public class HelpersTests
+    {
+        [Fact]
+        public void WrittenValueIsReadBackAndMissingReadsNull()
+        {
+            string key = @"GalbeFen.Tests" + Guid.NewGuid().ToString("N");
+            try
+            {
+                Helpers.WriteRegValue(key, "FilingMode", 2);
+                Helpers.WriteRegValue(key, "FlashAirUrl", "http://127.0.0.1:8080");
+
+                Assert.Equal(2, Helpers.GetRegValue(key, "FilingMode"));
+                Assert.Equal("http://127.0.0.1:8080", Helpers.GetRegValue(key, "FlashAirUrl"));
+                Assert.Null(Helpers.GetRegValue(key, "CopyMode"));
+                Assert.Null(Helpers.GetRegValue(key + "Missing", "CopyMode"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\GalbeFen.Tests", false);
+            }
+        }
+    }
+
+    public class MediaInfoTests
+    {
+        [Fact]
+        public void ShootDateIsTheExifDateTimeOriginal()
+        {
+            string jpeg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "shot.jpg");
+
+            Assert.Equal(new DateTime(2023, 7, 14, 9, 30, 5), MediaInfo.GetShootDate(jpeg));
+        }
+
+        [Fact]
+        public void NoShootDateForAFileThatIsNotAnImage()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "not an image");
+
+            Assert.Null(MediaInfo.GetShootDate(file));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using GalbeFen;
 using System.Windows;
 
@@ -104,6 +105,92 @@ namespace FlashAirDownloader.Classes
                 }
                 return (TSizeMode)ans;
             }
+        }
+
+        /// <summary>
+        /// The card's address, without a trailing slash. A missing value gives the card's own
+        /// address.
+        /// </summary>
+        public static string FlashAirUrl
+        {
+            get { return GetSetting(Constants.FLASHAIR_URL, "http://flashair"); }
+        }
+
+        /// <summary>
+        /// Milliseconds to wait for the card's answer.
+        /// </summary>
+        public static int TimeOut
+        {
+            get { return GetSetting(Constants.TIME_OUT, 5000); }
+        }
+
+        public static string CopyDestination
+        {
+            set { SetSetting(Constants.COPY_DESTINATION, value); }
+            get { return GetSetting(Constants.COPY_DESTINATION, string.Empty); }
+        }
+
+        /// <summary>
+        /// Seconds between two reads of a monitored folder.
+        /// </summary>
+        public static int PollInterval
+        {
+            set { SetSetting(Constants.POLL_INTERVAL, value); }
+            get { return GetSetting(Constants.POLL_INTERVAL, 5); }
+        }
+
+        public static string Version
+        {
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
+        }
+
+        public static string LicenseEmail
+        {
+            set { SetSetting(Constants.LICENSE_EMAIL, value); }
+            get { return GetSetting(Constants.LICENSE_EMAIL, string.Empty); }
+        }
+
+        public static string LicenseName
+        {
+            set { SetSetting(Constants.LICENSE_NAME, value); }
+            get { return GetSetting(Constants.LICENSE_NAME, string.Empty); }
+        }
+
+        public static string LicenseSerial
+        {
+            set { SetSetting(Constants.LICENSE_SERIAL, value); }
+            get { return GetSetting(Constants.LICENSE_SERIAL, string.Empty); }
+        }
+
+        private static void SetSetting(string name, object value)
+        {
+            try
+            {
+                Helpers.WriteRegValue(Constants.COMPANY_NAME, name, value);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A missing value, or one that can't be read as T, gives defaultValue.
+        /// </summary>
+        private static T GetSetting<T>(string name, T defaultValue)
+        {
+            T ans = defaultValue;
+            try
+            {
+                object setting = Helpers.GetRegValue(Constants.COMPANY_NAME, name);
+                if (setting != null)
+                    ans = (T)Convert.ChangeType(setting, typeof(T));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return ans;
         }
     }
 

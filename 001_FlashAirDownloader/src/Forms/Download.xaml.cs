@@ -98,7 +98,7 @@ namespace FlashAirDownloader.Forms {
                     break;
             }
 
-            btnYes.IsEnabled = m_copySettings.IsValid ? false : true;
+            btnYes.IsEnabled = m_copySettings.IsValid;
         }
 
         private void UpdateCopySettings() {

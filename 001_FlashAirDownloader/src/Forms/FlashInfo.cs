@@ -8,7 +8,7 @@ namespace FlashAirDownloader.Forms
 {
         public partial class FlashInfo
     {
-        private const string BaseUrl = "http://192.168.0.1/command.cgi?op={0}";
+        private const string BaseUrl = "{0}/command.cgi?op={1}";
         private const int FirmWareOpeation = 108;
         private const int PasswordOperation = 105;
         private const int SSIDOperation = 104;
@@ -120,7 +120,7 @@ namespace FlashAirDownloader.Forms
         /// <returns></returns>
         private string GetValue(int i)
         {
-            string url = string.Format(BaseUrl, i);
+            string url = string.Format(BaseUrl, Classes.GlobalCache.Instance.FlashAirBaseUrl, i);
             string response = GetWebResponse(url);
             return response;
         }
