@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// One test at a time: under Mono, tests run in parallel have been seen to crash the test host.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GalbeFen.Tests
 {
     public class SetupSecurityTests
