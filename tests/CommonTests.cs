@@ -147,7 +147,7 @@ namespace GalbeFen.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\GalbeFen.Tests", false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + key, false);
             }
         }
     }

@@ -61,11 +61,13 @@ namespace GalbeFen.Common
                 // password.
                 smtpClient.UseDefaultCredentials = true;
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+                // The message is written only after the client has connected, so it is disposed
+                // once the send has completed.
+                smtpClient.SendCompleted += (sender, e) => msg.Dispose();
                 smtpClient.SendAsync(msg, userstate);
             }
             //small catch for unhandled exceptions
             catch { }
-            msg.Dispose();
         }
 
     }
