@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GalbeFen.Common;
@@ -28,6 +29,12 @@ namespace GalbeFen.Tests
         public void PluralsAndZero(int days, int hours, int minutes, int seconds, string expected)
         {
             Assert.Equal(expected, TimeUtil.ToString(new TimeSpan(days, hours, minutes, seconds), false));
+        }
+
+        [Fact]
+        public void ShowsMillisecondsBelowOneSecond()
+        {
+            Assert.Equal("500ms", TimeUtil.ToString(TimeSpan.FromMilliseconds(500), true));
         }
     }
 
@@ -125,6 +132,19 @@ namespace GalbeFen.Tests
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 Assert.Equal(OSUtil.OSVersion.Unknown, OSUtil.GetOperatingSystem());
+            }
+        }
+
+        [Fact]
+        public void NetworkMACAddressIsNotTheLoopbacks()
+        {
+            var others = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(nic => nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .Select(nic => nic.GetPhysicalAddress().ToString()).ToList();
+
+            if (others.Count > 0)
+            {
+                Assert.Equal(others[0], OSUtil.NetworkMACAddress);
             }
         }
     }

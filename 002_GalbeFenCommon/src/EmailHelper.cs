@@ -61,9 +61,9 @@ namespace GalbeFen.Common
                 // password.
                 smtpClient.UseDefaultCredentials = true;
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                // The message is written only after the client has connected, so it is disposed
-                // once the send has completed.
-                smtpClient.SendCompleted += (sender, e) => msg.Dispose();
+                // The message is written only after the client has connected, so it and the client
+                // are disposed once the send has completed.
+                smtpClient.SendCompleted += (sender, e) => { msg.Dispose(); smtpClient.Dispose(); };
                 smtpClient.SendAsync(msg, userstate);
             }
             //small catch for unhandled exceptions

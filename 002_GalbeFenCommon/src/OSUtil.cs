@@ -34,7 +34,7 @@ namespace GalbeFen.Common
 		#region OS detection & checks
 		/// <summary>
 		/// Any platform and version pair not matched below returns Unknown. Under NT major 6,
-		/// MajorRevision picks the branch before Minor does.
+		/// Minor 0 is Vista and Minor 1 is Windows 7.
 		/// </summary>
 		public static OSVersion GetOperatingSystem()
 		{
@@ -51,7 +51,7 @@ namespace GalbeFen.Common
 							os = OSVersion.Windows95;
 							break;
 						case 10:
-							if (Environment.OSVersion.Version.Revision.ToString() == "2222A")
+							if (Environment.OSVersion.Version.Build == 2222)
 							{
 								os = OSVersion.Windows982ndEd;
 							}
@@ -89,16 +89,9 @@ namespace GalbeFen.Common
 							}
 							break;
 						case 6:
-							switch (Environment.OSVersion.Version.MajorRevision)
+							switch (Environment.OSVersion.Version.Minor)
 							{
-								case 0:
-
-									switch (Environment.OSVersion.Version.Minor)
-									{
-										case 0: os = OSVersion.WindowsVista; break;
-										case 1: os = OSVersion.Windows2008; break;
-									}
-									break;
+								case 0: os = OSVersion.WindowsVista; break;
 								case 1: os = OSVersion.Windows7; break;
 							}
 							break;
@@ -217,6 +210,8 @@ namespace GalbeFen.Common
 				{
 					sid = val.ToString();
 				}
+				key.Dispose();
+				root.Dispose();
 				key = null;
 				val = null;
 				return sid;
@@ -231,12 +226,16 @@ namespace GalbeFen.Common
 			get
 			{
 				string cpuInfo = string.Empty;
-				System.Management.ManagementClass mc = new System.Management.ManagementClass("win32_processor");
-				System.Management.ManagementObjectCollection moc = mc.GetInstances();
-				foreach (System.Management.ManagementObject mo in moc)
+				using (System.Management.ManagementClass mc = new System.Management.ManagementClass("win32_processor"))
+				using (System.Management.ManagementObjectCollection moc = mc.GetInstances())
 				{
-					cpuInfo = mo.Properties["processorID"].Value.ToString();
-					break;
+					foreach (System.Management.ManagementObject mo in moc)
+					{
+						// A property that WMI leaves null (as on some virtual machines) reads as empty.
+						cpuInfo = Convert.ToString(mo.Properties["processorID"].Value);
+						mo.Dispose();
+						break;
+					}
 				}
 				return cpuInfo;
 			}
@@ -249,12 +248,16 @@ namespace GalbeFen.Common
 			get
 			{
 				string uuid = string.Empty;
-				System.Management.ManagementClass mc = new System.Management.ManagementClass("Win32_ComputerSystemProduct");
-				System.Management.ManagementObjectCollection moc = mc.GetInstances();
-				foreach (System.Management.ManagementObject mo in moc)
+				using (System.Management.ManagementClass mc = new System.Management.ManagementClass("Win32_ComputerSystemProduct"))
+				using (System.Management.ManagementObjectCollection moc = mc.GetInstances())
 				{
-					uuid = mo.Properties["UUID"].Value.ToString();
-					break;
+					foreach (System.Management.ManagementObject mo in moc)
+					{
+						// A property that WMI leaves null (as on some virtual machines) reads as empty.
+						uuid = Convert.ToString(mo.Properties["UUID"].Value);
+						mo.Dispose();
+						break;
+					}
 				}
 				return uuid;
 			}
@@ -271,7 +274,7 @@ namespace GalbeFen.Common
 				var nics = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
 				for (int i = 0; i < nics.Length; i++)
 				{
-					if(i != System.Net.NetworkInformation.NetworkInterface.LoopbackInterfaceIndex)
+					if(nics[i].NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
 					{
 						System.Net.NetworkInformation.NetworkInterface nic = nics[i];
 						ret = nic.GetPhysicalAddress().ToString();

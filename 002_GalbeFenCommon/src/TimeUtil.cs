@@ -55,7 +55,7 @@ namespace GalbeFen.Common
 					ret += "s";
 				}
 			}
-			if (ts.TotalSeconds > 0)
+			if (ts.TotalSeconds >= 1)
 			{
 				if (!string.IsNullOrWhiteSpace(ret))
 				{
@@ -67,7 +67,8 @@ namespace GalbeFen.Common
 					ret += "s";
 				}
 			}
-			// The text is empty here only for zero or negative spans. A zero span gives "0s".
+			// The text is empty here only for spans under a second. Half a second gives "500ms", a
+			// zero span "0s".
 			if(ts.Seconds == 0 && string.IsNullOrEmpty(ret))
 			{
 				if(ts.Milliseconds > 0)
