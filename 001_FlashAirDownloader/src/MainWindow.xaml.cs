@@ -130,6 +130,7 @@ namespace FlashAirDownloader
                     startInfo.FileName = item.Url;
                     process.StartInfo = startInfo;
                     process.Start();
+                    process.Dispose();
                 }
             }
         }

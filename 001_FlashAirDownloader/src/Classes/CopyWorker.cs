@@ -19,6 +19,7 @@ namespace FlashAirDownloader.Classes
         private string m_tempFile = null;
         private string m_destFile = null;
         private DateTime? m_currentShootDate = null;
+        private bool m_retried = false;
 
         private bool m_cancel = false;
         private bool m_trialMaxReached = false;
@@ -99,11 +100,8 @@ namespace FlashAirDownloader.Classes
                         
                         if (settings.CopyMode == TCopyMode.OverwriteIfNewer)
                         {
-                            if (existing != null && existing.Length > 0)
-                            {
-                                skip = true;
-                                skippedFiles++;
-                            }
+                            // Whether the card's file is newer is known only from the shoot date
+                            // of the downloaded file, so CopyFile decides.
                         }
                         else
                         {
@@ -189,15 +187,18 @@ namespace FlashAirDownloader.Classes
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Error != null)
+            ((WebClient)sender).Dispose();
+
+            if (e.Error != null && !m_retried)
             {
+                m_retried = true;
                 TryDownloadFileAgain();
                 return;
             }
+            m_retried = false;
 
-            var destFile = this.GetDestination();
-
-            if (!this.CopyFile(m_tempFile, destFile))
+            // A file that fails twice is skipped, and the queue goes on.
+            if (e.Error != null || !this.CopyFile(m_tempFile, this.GetDestination()))
             {
                 m_fileCopiedArgs.SkippedFiles += 1;
             }
@@ -293,7 +294,7 @@ namespace FlashAirDownloader.Classes
                 case TCopyMode.OverwriteIfNewer:
                     if (File.Exists(destination))
                     {
-                        if (m_currentShootDate != null)
+                        if (this.GetShootDate(source) != null)
                         {
                             var sourceShootDate = m_currentShootDate.Value;
                             var destShootDate = this.GetShootDate(destination);
@@ -329,19 +330,25 @@ namespace FlashAirDownloader.Classes
             // New files are always copied
             if (isCopyRequired)
             {                
-                if (File.Exists(destination))
+                // A destination that is locked or can't be written skips the file.
+                try
                 {
-                    File.Delete(destination);
-                }
+                    if (File.Exists(destination))
+                    {
+                        File.Delete(destination);
+                    }
 
-                string folder = Path.GetDirectoryName(destination);
-                if (!Directory.Exists(folder))
-                {
-                    Directory.CreateDirectory(folder);
-                }
+                    string folder = Path.GetDirectoryName(destination);
+                    if (!Directory.Exists(folder))
+                    {
+                        Directory.CreateDirectory(folder);
+                    }
 
-                File.Move(source, destination);
-                retVal = true;
+                    File.Move(source, destination);
+                    retVal = true;
+                }
+                catch (IOException) { }
+                catch (UnauthorizedAccessException) { }
             }
             else
             {

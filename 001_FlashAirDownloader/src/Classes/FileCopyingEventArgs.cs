@@ -44,7 +44,8 @@ namespace FlashAirDownloader.Classes
             this.Speed = string.Format("{0}/s", FileUtil.GetFormattedFileSize(this.BytesPerSecond, 1));
 
             long remainingBytes = this.TotalBytes - this.CurrentBytes;
-            double seconds = remainingBytes / this.BytesPerSecond;
+            // with nothing copied yet there is no speed to tell the time left from
+            double seconds = this.BytesPerSecond > 0 ? remainingBytes / this.BytesPerSecond : 0;
             this.ETA = new TimeSpan(0, 0, (int)seconds);
             this.EtaDisplay = TimeUtil.ToString(this.ETA, true);        
         }

@@ -79,7 +79,7 @@ namespace FlashAirDownloader.Classes
 
             if (!this.IsFolder)
             {
-                int index = retVal.LastIndexOf("/");
+                int index = File.LastIndexOf("/");
                 if (index > 0)
                 {
                     retVal = File.Substring(0, index);

@@ -153,6 +153,7 @@ namespace FlashAirDownloader.Forms {
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += workerThread_DoWork;
+            worker.RunWorkerCompleted += workerThread_RunWorkerCompleted;
             worker.RunWorkerAsync();
         }
 
@@ -171,6 +172,8 @@ namespace FlashAirDownloader.Forms {
                 lblDestination.Content = m_copySettings.DestinationFolder = dialog.SelectedPath;
             }
 
+            // The radio choices made so far are kept when the settings are shown again.
+            UpdateCopySettings();
             SetupCopySettings();
         }
 
@@ -181,6 +184,13 @@ namespace FlashAirDownloader.Forms {
             m_copyWorker.FileCopied += copier_FileCopied;
             m_copyWorker.FileCopying += copier_FileCopying;
             m_copyWorker.Execute(m_downloadItems, m_copySettings);
+        }
+
+        // Runs on the UI thread; an error thrown while the copy starts is shown here.
+        private void workerThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            if (e.Error != null) {
+                MessageBox.Show(e.Error.Message, "Error");
+            }
         }
 
         private void copier_FileCopying(FileCopyingEventArgs args) {

@@ -110,8 +110,8 @@ namespace FlashAirDownloader.Forms
 
         private void btnStop_Click(object sender, RoutedEventArgs e)
         {
-            // The worker is created on the background thread only after Yes, so it may still be
-            // null here.
+            // The worker is created only when Yes saves the settings, so it may still be null
+            // here.
             if (m_monitorWorker != null) {
                 m_monitorWorker.Stop();
             }
@@ -141,9 +141,12 @@ namespace FlashAirDownloader.Forms
             // nothing runs.
             if (m_monitorSettings.Save(out monitorErrors))
             {
+                // created here so that Stop finds it even before the background thread runs
+                m_monitorWorker = new MonitorWorker();
                 // use a worker thread so monitoring does not block the UI
                 BackgroundWorker workerThread = new BackgroundWorker();
                 workerThread.DoWork += new DoWorkEventHandler(workerThread_DoWork);
+                workerThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(workerThread_RunWorkerCompleted);
                 workerThread.RunWorkerAsync();
             }
             else
@@ -158,10 +161,20 @@ namespace FlashAirDownloader.Forms
         /// </summary>
         private void workerThread_DoWork(object sender, DoWorkEventArgs e)
         {
-            m_monitorWorker = new MonitorWorker();
             m_monitorWorker.FileCopying += new MonitorWorker.FileCopyingEventHandler(worker_FileCopying);
             m_monitorWorker.FileMonitored += new MonitorWorker.FileMonitoredEventHandler(worker_FileMonitored);
             m_monitorWorker.Start(m_monitorSettings);
+        }
+
+        /// <summary>
+        /// Runs on the UI thread; an error that stopped the monitoring is shown here.
+        /// </summary>
+        private void workerThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
+            }
         }
 
         #region event handlers
@@ -259,8 +272,9 @@ namespace FlashAirDownloader.Forms
                 m_monitorSettings.DestinationFolder = folderDialog.SelectedPath;
             }
 
-            // Runs even on cancel. It also resets the radio buttons and interval from the stored
-            // settings, which pick up the on-screen choices only when Yes is pressed.
+            // Runs even on cancel. The on-screen choices are taken into the settings first, so
+            // showing them again keeps them; they are saved only when Yes is pressed.
+            this.UpdateMonitorSettings();
             this.SetupMonitorSettings();
         }
 
