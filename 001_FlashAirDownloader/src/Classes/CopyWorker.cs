@@ -89,7 +89,9 @@ namespace FlashAirDownloader.Classes
 
                 if (!item.IsFolder)
                 {
-                    if (settings.CopyMode == TCopyMode.OverwriteIfNewer || settings.CopyMode == TCopyMode.OverwriteIfDifferent)
+                    // Whether the card's file is newer is known only from the shoot date of the
+                    // downloaded file, so CopyFile decides for OverwriteIfNewer.
+                    if (settings.CopyMode == TCopyMode.OverwriteIfDifferent)
                     {
                         if (! Directory.Exists(settings.DestinationFolder))
                         {
@@ -98,25 +100,16 @@ namespace FlashAirDownloader.Classes
 
                         var existing = Directory.GetFiles(settings.DestinationFolder, item.Name, SearchOption.AllDirectories);
                         
-                        if (settings.CopyMode == TCopyMode.OverwriteIfNewer)
+                        if (existing != null && existing.Length > 0)
                         {
-                            // Whether the card's file is newer is known only from the shoot date
-                            // of the downloaded file, so CopyFile decides.
-                        }
-                        else
-                        {
-                            if (existing != null && existing.Length > 0)
+                            // an identical file exists
+                            FileInfo fi = new FileInfo(existing[0]);
+
+                            if (fi.Length == item.SizeInBytes)
                             {
-                                // an identical file exists
-                                FileInfo fi = new FileInfo(existing[0]);
-
-                                if (fi.Length == item.SizeInBytes)
-                                {
-                                    skip = true;
-                                    skippedFiles++;
-                                }
+                                skip = true;
+                                skippedFiles++;
                             }
-
                         }
 
                     }
@@ -294,9 +287,9 @@ namespace FlashAirDownloader.Classes
                 case TCopyMode.OverwriteIfNewer:
                     if (File.Exists(destination))
                     {
-                        if (this.GetShootDate(source) != null)
+                        var sourceShootDate = this.GetShootDate(source);
+                        if (sourceShootDate != null)
                         {
-                            var sourceShootDate = m_currentShootDate.Value;
                             var destShootDate = this.GetShootDate(destination);
 
                             // if the current source is newer than the destination,
