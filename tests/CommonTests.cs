@@ -78,11 +78,45 @@ namespace GalbeFen.Tests
     public class AppConfigWriterTests
     {
         /// <summary>
-        /// Every value is set before the first read: under Mono, appSettings first read from a
-        /// config file that did not exist at start are not reloaded after later saves.
+        /// Under Mono the config file is read once, at the first read of any section (a download
+        /// through WebClient reads one), and RefreshSection does not read it again: so the test
+        /// runs in an AppDomain of its own, with a config file of its own, and sets every value
+        /// before its first read.
         /// </summary>
         [Fact]
         public void SetValuesAreReadBackByType()
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+            setup.ConfigurationFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".config");
+            AppDomain domain = AppDomain.CreateDomain("AppConfigWriterTests", null, setup);
+            try
+            {
+                domain.DoCallBack(ReportFailureAsText);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(setup.ConfigurationFile);
+            }
+        }
+
+        /// <summary>
+        /// xunit's assertion failures can't be serialized back to the test's AppDomain.
+        /// </summary>
+        private static void ReportFailureAsText()
+        {
+            try
+            {
+                SetAndReadBack();
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+        }
+
+        private static void SetAndReadBack()
         {
             AppConfigWriter.SetValue("Answer", 41);
             AppConfigWriter.SetValue("Answer", 42);
