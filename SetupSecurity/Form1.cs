@@ -112,9 +112,9 @@ namespace SetupSecurity
             {
                 var di = new DirectoryInfo(folderPath);
                 var acl = di.GetAccessControl();
-                var files = new FileSystemAccessRule(account, permission, AccessControlType.Allow);
+                var accessRule = new FileSystemAccessRule(account, permission, AccessControlType.Allow);
 
-                acl.AddAccessRule(files);
+                acl.AddAccessRule(accessRule);
                 di.SetAccessControl(acl);
             }
             catch (Exception ex)

@@ -28,8 +28,8 @@ namespace FlashAirDownloader.Classes
                     folderPath += @"/";
                 }
                 folderPath += @"..";
-                FlashAirItem roaster = new FlashAirItem(0, true, folderPath);
-                retVal.Insert(0, roaster);
+                FlashAirItem upItem = new FlashAirItem(0, true, folderPath);
+                retVal.Insert(0, upItem);
             }
             return retVal;
         }
@@ -144,7 +144,7 @@ namespace FlashAirDownloader.Classes
             return webResponse;
         }
 
-        private static string GetWebResponse2(string url)
+        private static string GetWebResponseByCallback(string url)
         {
             m_returned = false;
             string webResponse = string.Empty;

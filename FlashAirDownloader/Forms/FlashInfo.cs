@@ -9,7 +9,7 @@ namespace FlashAirDownloader.Forms
         public partial class FlashInfo
     {
         private const string BaseUrl = "{0}/command.cgi?op={1}";
-        private const int FirmWareOpeation = 108;
+        private const int FirmwareOperation = 108;
         private const int PasswordOperation = 105;
         private const int SSIDOperation = 104;
 
@@ -107,7 +107,7 @@ namespace FlashAirDownloader.Forms
         {
             // The requests run one after another, and each waits up to one second. If the card
             // can't be reached, all three values come back empty.
-            m_firmware = FirmWare;
+            m_firmware = Firmware;
             m_password = Password;
             m_ssid = SSID;
 
@@ -116,11 +116,11 @@ namespace FlashAirDownloader.Forms
         /// <summary>
         /// Gets the value.
         /// </summary>
-        /// <param name="i">The i.</param>
+        /// <param name="operation">The command.cgi operation.</param>
         /// <returns></returns>
-        private string GetValue(int i)
+        private string GetValue(int operation)
         {
-            string url = string.Format(BaseUrl, Classes.GlobalCache.Instance.FlashAirBaseUrl, i);
+            string url = string.Format(BaseUrl, Classes.GlobalCache.Instance.FlashAirBaseUrl, operation);
             string response = GetWebResponse(url);
             return response;
         }
@@ -191,15 +191,15 @@ namespace FlashAirDownloader.Forms
         #region Properties
 
         /// <summary>
-        /// Gets the fire ware.
+        /// Gets the firmware.
         /// </summary>
-        /// <value>The fire ware.</value>
-        private string FirmWare
+        /// <value>The firmware.</value>
+        private string Firmware
         {
             // Every read sends a new request, so read it once and keep the result.
             get
             {
-                string value = GetValue(FirmWareOpeation);
+                string value = GetValue(FirmwareOperation);
                 return value;
             }
         }

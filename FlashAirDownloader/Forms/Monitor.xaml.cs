@@ -178,7 +178,7 @@ namespace FlashAirDownloader.Forms
         }
 
         #region event handlers
-        public delegate void UIFileMonitoredDelgate(FileMonitorStatusEventArgs args);
+        public delegate void UIFileMonitoredDelegate(FileMonitorStatusEventArgs args);
         /// <summary>
         /// Invoke safe way
         /// </summary>
@@ -215,11 +215,11 @@ namespace FlashAirDownloader.Forms
             }
             else
             {
-                this.Dispatcher.Invoke(new UIFileMonitoredDelgate(worker_FileMonitored), args);
+                this.Dispatcher.Invoke(new UIFileMonitoredDelegate(worker_FileMonitored), args);
             }
         }
 
-        public delegate void UIFileCopyingDelgate(FileCopyingEventArgs args);
+        public delegate void UIFileCopyingDelegate(FileCopyingEventArgs args);
         /// <summary>
         /// Invoke safe way
         /// </summary>
@@ -248,7 +248,7 @@ namespace FlashAirDownloader.Forms
             }
             else
             {
-                this.Dispatcher.Invoke(new UIFileCopyingDelgate(worker_FileCopying), args);
+                this.Dispatcher.Invoke(new UIFileCopyingDelegate(worker_FileCopying), args);
             }
         }
 
