@@ -212,8 +212,7 @@ namespace FlashAirDownloader
         private void gridItem_UpMouseUp(object sender, MouseButtonEventArgs e)
         {
             FlashAirItem upitem = gridItems.Items[0] as FlashAirItem;
-            string back = upitem.Path;
-            GetFiles(back);
+            GetFiles(upitem.Path);
         }
 
         private void Refresh_MouseUp(object sender, MouseButtonEventArgs e)

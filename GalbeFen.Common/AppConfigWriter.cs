@@ -70,9 +70,7 @@ namespace GalbeFen.Common
         /// <returns></returns>
         public static string GetStringSetting(string key)
         {
-            string val = ConfigurationManager.AppSettings.Get(key);
-
-            return val;
+            return ConfigurationManager.AppSettings.Get(key);
         }
 
         /// <summary>
@@ -100,13 +98,9 @@ namespace GalbeFen.Common
         /// <returns></returns>
         public static bool GetBoolSetting(string key)
         {
-            bool toReturn = false;
-
             string val = ConfigurationManager.AppSettings.Get(key);
             // Case is ignored, so "True" and "TRUE" both count.
-            toReturn = (val != null && val.ToLower() == "true");
-
-            return toReturn;
+            return (val != null && val.ToLower() == "true");
         }
 
         #endregion //Properties

@@ -14,8 +14,7 @@ namespace GalbeFen.Common
             get
             {
                 // One-second resolution: two calls within the same second return the same stamp.
-                string timeStamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
-                return timeStamp;
+                return DateTime.Now.ToString("yyyyMMdd_HHmmss");
             }
         }
 

@@ -122,9 +122,7 @@ namespace GalbeFen.Common
 		{
 			get
 			{
-				bool ret = false;
-				ret = Environment.Is64BitOperatingSystem;
-				return ret;
+				return Environment.Is64BitOperatingSystem;
 			}
 		}
 		/// <summary>
@@ -160,16 +158,14 @@ namespace GalbeFen.Common
 		{
 			get
 			{
-				string ret = Environment.GetEnvironmentVariable("ProgramData");
-				return ret;
+				return Environment.GetEnvironmentVariable("ProgramData");
 			}
 		}
 		public static string AllUsersProfile
 		{
 			get
 			{
-				string ret = Environment.GetEnvironmentVariable("AllUsersProfile");
-				return ret;
+				return Environment.GetEnvironmentVariable("AllUsersProfile");
 			}
 		}
 		#endregion
@@ -290,9 +286,7 @@ namespace GalbeFen.Common
 			// Equals UUID, so WMI errors raised there reach callers of this property.
 			get
 			{
-				string ret = null;
-				ret = string.Format("{0}", UUID);
-				return ret;
+				return UUID;
 			}
 		}
 		#endregion
@@ -304,9 +298,7 @@ namespace GalbeFen.Common
 		{
 			get
 			{
-				string ret  = null;
-				ret = Environment.UserDomainName;
-				return ret;
+				return Environment.UserDomainName;
 			}
 		}
 		/// <summary>

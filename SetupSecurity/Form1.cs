@@ -34,8 +34,6 @@ namespace SetupSecurity
         {
             if (!string.IsNullOrEmpty(m_filename))
             {
-                var computerName = Environment.GetEnvironmentVariable("ComputerName");
-
                 //Get BuiltinUsers (BUILTIN\Users)
                 SecurityIdentifier computerSID = new SecurityIdentifier(WellKnownSidType.BuiltinDomainSid, null);
                 SecurityIdentifier usersSID = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, computerSID);

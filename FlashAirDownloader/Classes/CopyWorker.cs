@@ -356,8 +356,7 @@ namespace FlashAirDownloader.Classes
 
         private DateTime? GetShootDate(string file)
         {
-            DateTime? retVal = DateTime.Now;
-            retVal = MediaInfo.GetShootDate(file);
+            DateTime? retVal = MediaInfo.GetShootDate(file);
             m_currentShootDate = retVal;
 
             return retVal;

@@ -29,7 +29,7 @@ namespace FlashAirDownloader.Classes
             
             if (fileTotalBytes > 0)
             {
-                this.Percentage = ((double)fileBytesCopied / (double)fileTotalBytes) * 100d;
+                this.Percentage = ((double)fileBytesCopied / fileTotalBytes) * 100d;
             }
             else
             {

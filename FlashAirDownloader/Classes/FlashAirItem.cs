@@ -213,14 +213,12 @@ namespace FlashAirDownloader.Classes
 
         bool IEqualityComparer<FlashAirItem>.Equals(FlashAirItem x, FlashAirItem y)
         {
-            bool retVal = x.File.Equals(y.File);
-            return retVal;
+            return x.File.Equals(y.File);
         }
 
         int IEqualityComparer<FlashAirItem>.GetHashCode(FlashAirItem obj)
         {
-            var hash = obj.File.GetHashCode();
-            return hash;
+            return obj.File.GetHashCode();
         }
     }
 
@@ -228,14 +226,12 @@ namespace FlashAirDownloader.Classes
     {
         bool IEqualityComparer<FlashAirItem>.Equals(FlashAirItem x, FlashAirItem y)
         {
-            bool retVal = x.File.Equals(y.File);
-            return retVal;
+            return x.File.Equals(y.File);
         }
 
         int IEqualityComparer<FlashAirItem>.GetHashCode(FlashAirItem obj)
         {
-            var hash = obj.File.GetHashCode();
-            return hash;
+            return obj.File.GetHashCode();
         }
     }
 }

@@ -36,8 +36,7 @@ namespace FlashAirDownloader.Classes
 
         public static bool Ping()
         {
-            string url = string.Format(@"{0}{1}", GlobalCache.Instance.FlashAirBaseUrl, System.String.Empty);
-            string response = GetWebResponse(url);
+            GetWebResponse(GlobalCache.Instance.FlashAirBaseUrl);
 
             return m_returned;
         }
@@ -173,8 +172,7 @@ namespace FlashAirDownloader.Classes
             Stream responseStream = myHttpWebResponse.GetResponseStream();
             StreamReader streamRead = new StreamReader(responseStream, System.Text.Encoding.ASCII);
 
-            string content = streamRead.ReadToEnd();
-            m_content = content;
+            m_content = streamRead.ReadToEnd();
             responseStream.Close();
             streamRead.Close();
             myHttpWebResponse.Close();

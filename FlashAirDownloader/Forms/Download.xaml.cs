@@ -38,8 +38,7 @@ namespace FlashAirDownloader.Forms {
                 if (f.IsFolder) {
                     m_totalCount--;
                 }
-                // The cast to long drops any fractional part of the size.
-                m_totalSize += (long)f.SizeInBytes;
+                m_totalSize += f.SizeInBytes;
             }
 
             // The question layout takes the whole window and the progress layout starts with no
@@ -208,7 +207,7 @@ namespace FlashAirDownloader.Forms {
                 double percentage = totalBytes / (m_totalSize * 1.0);
                 lblCurrentFile.Content = args.File;
                 progressCurrentFile.Value = args.Percentage;
-                lblCurrentFilePercentage.Content = FileUtil.GetFormattedFileSize((double)args.FileBytesCopied, 1);
+                lblCurrentFilePercentage.Content = FileUtil.GetFormattedFileSize(args.FileBytesCopied, 1);
                 lblAllFilesPercentage.Content = String.Format("{0:P0}", percentage);
                 progressAllFiles.Value = (percentage * 100);
 
@@ -236,7 +235,7 @@ namespace FlashAirDownloader.Forms {
                 m_totalSize = args.TotalBytes;
                 m_totalCount = args.TotalFiles;
 
-                string totalSizeFormatted = FileUtil.GetFormattedFileSize((double)m_totalSize, 1);
+                string totalSizeFormatted = FileUtil.GetFormattedFileSize(m_totalSize, 1);
                 lblCurrentFile.Content = args.File;
                 lblAllFilesPercentage.Content = String.Format("{0:P0}", args.BytePercentage);
                 progressCurrentFile.Value = 100.0;
@@ -248,7 +247,7 @@ namespace FlashAirDownloader.Forms {
                     btnFinished.Visibility = Visibility.Visible;
                 }
 
-                string currentSizeFormatted = FileUtil.GetFormattedFileSize((double)args.CurrentBytes, 1);
+                string currentSizeFormatted = FileUtil.GetFormattedFileSize(args.CurrentBytes, 1);
                 if (args.IsFinished) {
                     TimeSpan span = DateTime.Now - args.Start;
                     string time = TimeUtil.ToString(span, true);

@@ -121,8 +121,7 @@ namespace FlashAirDownloader.Forms
         private string GetValue(int operation)
         {
             string url = string.Format(BaseUrl, Classes.GlobalCache.Instance.FlashAirBaseUrl, operation);
-            string response = GetWebResponse(url);
-            return response;
+            return GetWebResponse(url);
         }
 
 
@@ -199,8 +198,7 @@ namespace FlashAirDownloader.Forms
             // Every read sends a new request, so read it once and keep the result.
             get
             {
-                string value = GetValue(FirmwareOperation);
-                return value;
+                return GetValue(FirmwareOperation);
             }
         }
 
@@ -212,8 +210,7 @@ namespace FlashAirDownloader.Forms
         {
             get
             {
-                string value = GetValue(PasswordOperation);
-                return value;
+                return GetValue(PasswordOperation);
             }
         }
 
@@ -225,8 +222,7 @@ namespace FlashAirDownloader.Forms
         {
             get
             {
-                string value = GetValue(SSIDOperation);
-                return value;
+                return GetValue(SSIDOperation);
             }
         }
 

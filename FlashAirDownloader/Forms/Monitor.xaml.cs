@@ -243,8 +243,6 @@ namespace FlashAirDownloader.Forms
                 // FilesMoved counts completed files, so adding one gives the file in progress:
                 // with 2 done of 5 it reads "Moving 3 of 5".
                 this.lblTotalSize.Content = msg;
-
-                this.lblTotalSize.Content = msg;
             }
             else
             {
