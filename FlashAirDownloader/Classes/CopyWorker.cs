@@ -18,7 +18,6 @@ namespace FlashAirDownloader.Classes
         private FlashAirItem m_currentItem = null;
         private string m_tempFile = null;
         private string m_destFile = null;
-        private DateTime? m_currentShootDate = null;
         private bool m_retried = false;
 
         private bool m_cancel = false;
@@ -356,10 +355,7 @@ namespace FlashAirDownloader.Classes
 
         private DateTime? GetShootDate(string file)
         {
-            DateTime? retVal = MediaInfo.GetShootDate(file);
-            m_currentShootDate = retVal;
-
-            return retVal;
+            return MediaInfo.GetShootDate(file);
 
         }
 
